@@ -14,3 +14,4 @@ internal sealed record HostEntities(string WorldId,string CoordinateFrame,string
  string SourceModel,string BaseField,string PositionSource,string Eligibility,int Count,string[] BasePalette,
  string[] KindPalette,byte[] Ids,byte[] BaseIndexes,byte[] Positions,byte[] Directions,byte[] KindIndexes,
  byte[] PersistenceFlags,HostObservation Observation,long? BaselineRevision=null,byte[] RemovedIds=null);
+internal sealed record HostObservation(ulong ServerTick,DateTimeOffset ObservedAt);

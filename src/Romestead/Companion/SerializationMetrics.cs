@@ -6,6 +6,8 @@ namespace Romestead.Companion;
 
 internal sealed record SnapshotSerialization(long Revision, int Bytes, double Milliseconds, IReadOnlyDictionary<string, FamilySerialization> Families);
 
+internal sealed record FamilySerialization(int Bytes, bool Replaced, long Revision, long ContentRevision);
+
 internal static class SerializationMetrics
 {
     private static readonly object Gate = new();

@@ -32,3 +32,13 @@ internal sealed record Exploration(
     string Encoding,
     int[][] Runs,
     TileExtent TileSize);
+
+internal sealed record TileExtent(int Width, int Height);
+
+internal sealed record TilePalette(string[] Names);
+
+internal sealed record TileRegion(int X, int Y, int Width, int Height);
+
+internal sealed record NativeHeightRuns(int[][] Runs);
+
+internal sealed record NativeBiomeRuns(int[][] Runs);
