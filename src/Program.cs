@@ -24,7 +24,8 @@ internal static class Program
     CompanionRuntime.Start();
     Console.WriteLine("Romestead companion diagnostic listener: http://127.0.0.1:4598/v1/health (no game state).");
     // Keeps the listener alive until Stopping is cancelled.
-    await Task.Delay(Timeout.Infinite, CompanionRuntime.Stopping);
+    try { await Task.Delay(Timeout.Infinite, CompanionRuntime.Stopping); }
+    catch(OperationCanceledException) { }
     return 0;
   }
 }
