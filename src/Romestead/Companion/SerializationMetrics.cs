@@ -11,7 +11,7 @@ internal sealed record FamilySerialization(int Bytes, bool Replaced, long Revisi
 internal static class SerializationMetrics
 {
     private static readonly object Gate = new();
-    private static readonly Dictionary<string, (byte[] Content, string Standing, long Revision, long ContentRevision)> Previous = new(StringComparer.Ordinal);
+    private static readonly Dictionary<string, (byte[] Hash, string Standing, long Revision, long ContentRevision)> Previous = new(StringComparer.Ordinal);
     private static string? _session;
     private static SnapshotSerialization? _latest;
 
@@ -46,7 +46,7 @@ internal static class SerializationMetrics
                 var standing = Wire.Text((family.SchemaVersion, family.Scope, family.Retention, family.Reason, family.SourceType, family.SourceVersion));
                 // A family counts as replaced when it is unseen, its standing text differs, or the
                 // SHA-256 of its raw "data" JSON differs from the stored hash.
-                var replaced = !Previous.TryGetValue(property.Name, out var previous) || standing != previous.Standing || !hash.AsSpan().SequenceEqual(previous.Content);
+                var replaced = !Previous.TryGetValue(property.Name, out var previous) || standing != previous.Standing || !hash.AsSpan().SequenceEqual(previous.Hash);
                 var revision = family.Revision;
                 // When the family is new, previous is the default tuple, so its first content
                 // revision is 1; an unchanged family keeps its count.
